@@ -20,12 +20,12 @@ public class SystemController : MonoBehaviour
 
     public void SetInitialXPosition(float targetX)
     {
-        initialX = targetX;
+        RoomManager.startingX = targetX;
     }
 
     public void SetInitialYPosition(float targetY)
     {
-        initialY = targetY;
+        RoomManager.startingY = targetY;
     }
 
     public void NaninovelAdventureMode(bool reset)

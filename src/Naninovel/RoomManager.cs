@@ -49,8 +49,8 @@ namespace Naninovel
              set
              {   
                 currentRoomDisplayName = value;
-                // Throws when nothing is subscribed to the event.
-                RoomDisplayNameChanged();
+                // Listeners, if any, hear of the new name.
+                RoomDisplayNameChanged?.Invoke();
               }   
          }
 

@@ -26,10 +26,12 @@ public abstract class GameTest : IDisposable
         Console.SetOut(log);
     }
 
+    // An exception the engines logged fails the test that caused it.
     public void Dispose()
     {
         Console.SetOut(console);
         Directory.Delete(data, true);
+        Assert.DoesNotContain("Exception: ", log.ToString());
     }
 
     protected static InputActionAsset Controls() =>

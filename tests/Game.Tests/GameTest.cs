@@ -77,7 +77,9 @@ public abstract class GameTest : IDisposable
     protected static GameObject Make(string name, GameObject parent = null, params Type[] components)
     {
         var go = new GameObject(name, components);
-        if (parent) go.transform.parent = parent.transform;
+        if (!parent) return go;
+        go.transform.parent = parent.transform;
+        go.transform.localPosition = Vector3.zero;
         return go;
     }
 

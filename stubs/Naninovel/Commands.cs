@@ -84,12 +84,15 @@ namespace Naninovel.Commands
     {
         public StringListParameter UINames;
 
-        public override UniTask ExecuteAsync(AsyncToken asyncToken = default)
+        public override UniTask ExecuteAsync(AsyncToken asyncToken = default) => SetVisible(UINames, true);
+
+        // Unknown names are logged by the UI manager.
+        internal static UniTask SetVisible(StringListParameter names, bool visible)
         {
-            foreach (string name in UINames.Value)
+            foreach (string name in names.Value)
             {
                 var ui = Engine.GetService<IUIManager>().GetUI(name);
-                if (ui != null) ui.Visible = true;
+                if (ui != null) ui.Visible = visible;
             }
             return UniTask.CompletedTask;
         }
@@ -99,15 +102,7 @@ namespace Naninovel.Commands
     {
         public StringListParameter UINames;
 
-        public override UniTask ExecuteAsync(AsyncToken asyncToken = default)
-        {
-            foreach (string name in UINames.Value)
-            {
-                var ui = Engine.GetService<IUIManager>().GetUI(name);
-                if (ui != null) ui.Visible = false;
-            }
-            return UniTask.CompletedTask;
-        }
+        public override UniTask ExecuteAsync(AsyncToken asyncToken = default) => ShowUI.SetVisible(UINames, false);
     }
 
     // Actors are the objects holding a TransitionalSpriteRenderer.

@@ -233,7 +233,6 @@ namespace UnityEngine.UI
 
     public class Text : MonoBehaviour
     {
-        public string text { get; set; }
         protected virtual void Awake() { }
     }
 }

@@ -159,21 +159,23 @@ namespace UnityEngine
             get => parentTransform == null ? localPosition : parentTransform.position + localPosition;
             set => localPosition = parentTransform == null ? value : value - parentTransform.position;
         }
-        public Transform parent { get => parentTransform; set => SetParent(value); }
-        public int childCount => children.Count;
-
-        // Keeps the world position, as Unity's parent setter does.
-        public void SetParent(Transform newParent)
+        public Transform parent
         {
-            var was = gameObject.activeInHierarchy;
-            var worldPosition = position;
-            Detach();
-            parentTransform = newParent;
-            if (newParent) newParent.children.Add(this);
-            else World.roots.Add(gameObject);
-            position = worldPosition;
-            World.ActivationChanged(gameObject, was);
+            get => parentTransform;
+            // Keeps the world position, as Unity's parent setter does.
+            set
+            {
+                var was = gameObject.activeInHierarchy;
+                var worldPosition = position;
+                Detach();
+                parentTransform = value;
+                if (value) value.children.Add(this);
+                else World.roots.Add(gameObject);
+                position = worldPosition;
+                World.ActivationChanged(gameObject, was);
+            }
         }
+        public int childCount => children.Count;
 
         internal void Detach()
         {

@@ -85,8 +85,11 @@ namespace Naninovel
             UnityEngine.Object.Destroy(root);
         }
 
-        // The types of the stand-ins and of every loaded assembly built on them.
-        internal static IEnumerable<Type> Types()
+        // The types of the stand-ins and of every loaded assembly built on them, found once.
+        static List<Type> types;
+        internal static List<Type> Types() => types ??= FindTypes();
+
+        static List<Type> FindTypes()
         {
             var stubs = typeof(Engine).Assembly;
             bool BuiltOnStubs(Assembly a) => a.GetReferencedAssemblies().Any(r => r.Name == stubs.GetName().Name);
@@ -96,7 +99,7 @@ namespace Naninovel
                 var assembly = Assembly.Load(name);
                 if (!found.Contains(assembly) && BuiltOnStubs(assembly)) found.Add(assembly);
             }
-            return found.SelectMany(a => a.GetTypes());
+            return found.SelectMany(a => a.GetTypes()).ToList();
         }
     }
 

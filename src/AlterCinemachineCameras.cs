@@ -19,8 +19,8 @@ public class AlterCinemachineCameras : Command
 
         RoomBrain myBrain = GameObject.FindWithTag("Room").GetComponent<RoomBrain>();
 
-        // Both lists are read directly, so leaving either one out throws.
-        foreach (string camName in activate.Value) {
+        // Either list may be left out.
+        if (Assigned(activate)) foreach (string camName in activate.Value) {
 
 
             myBrain.activateCamera(camName);
@@ -28,7 +28,7 @@ public class AlterCinemachineCameras : Command
 
         }
 
-        foreach (string camName in deactivate.Value)
+        if (Assigned(deactivate)) foreach (string camName in deactivate.Value)
         {
 
 

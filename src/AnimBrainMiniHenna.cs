@@ -24,7 +24,6 @@ public class AnimBrainMiniHenna : MonoBehaviour
 
     #region States
 
-    [SerializeField]
 	public bool StateIdle
 	{
 		get

@@ -33,7 +33,7 @@ public class EnvironmentRoot : MonoBehaviour
 
         float alpha = fadeGroup.AlphaSelf;
 
-        // The loop ends before t reaches 1, so the last frame set may stop just short of aValue.
+        // The loop ends before t reaches 1, so aValue is set after it.
         for (float t = 0f; t < 1f; t += Time.deltaTime / aTime)
         {
             Debug.Log(fadeGroup + " " + alpha + " " + aValue + " " + t);
@@ -42,6 +42,7 @@ public class EnvironmentRoot : MonoBehaviour
             yield return null;
 
         }
+        fadeGroup.AlphaSelf = aValue;
 
     }
 

@@ -71,13 +71,13 @@ public class EyeTracking : MonoBehaviour
 
                     // Mirrors the target about the sprite's x position so a flipped portrait still
                     // looks the right way.
-                    targetPositionOriginal.x = -targetPositionOriginal.x + brain.transitionalSprite.transform.position.x;
+                    targetPositionOriginal.x = -targetPositionOriginal.x + 2 * brain.transitionalSprite.transform.position.x;
 
                 }
                 if (brain.transitionalSpriteRenderer.FlipY)
                 {
 
-                    targetPositionOriginal.y = -targetPositionOriginal.y + brain.transitionalSprite.transform.position.y;
+                    targetPositionOriginal.y = -targetPositionOriginal.y + 2 * brain.transitionalSprite.transform.position.y;
 
                 }
 

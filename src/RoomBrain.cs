@@ -34,13 +34,13 @@ public class RoomBrain : MonoBehaviour
     private HashSet<CinemachineVirtualCamera> activeCameras;
     private HashSet<CinemachineVirtualCamera> inactiveCameras;
 
-    [SerializeField] private List<CinemachineVirtualCamera> activeCamerasList {
+    private List<CinemachineVirtualCamera> activeCamerasList {
         get {
             return activeCameras.ToList();
         }
         set {}
     }
-    [SerializeField] private List<CinemachineVirtualCamera> inactiveCamerasList {
+    private List<CinemachineVirtualCamera> inactiveCamerasList {
         get {
             return inactiveCameras.ToList();
         }

@@ -15,7 +15,7 @@ public class RoomControllerBrain : MonoBehaviour
     private PlayerInput playerInput;
 
     //Action Map Suspension Handling
-    private Dictionary<string, InputActionMap> suspendedActionMaps;
+    private Dictionary<string, bool> suspendedActionMaps;
 
     //V2 code Action Map Suspension and Resumption Handling
     private IInputManager inputManager;
@@ -141,9 +141,13 @@ public class RoomControllerBrain : MonoBehaviour
     //Action Map Suspension Methods
     public void SuspendActionMaps() {
         if(suspendedActionMaps == null) {
-            suspendedActionMaps = new Dictionary<string, InputActionMap>();
+            // A clone's actions start disabled, so each action's enabled state is kept by its
+            // "map/action" path instead.
+            suspendedActionMaps = new Dictionary<string, bool>();
             foreach(InputActionMap actionMap in playerInput.actions.actionMaps) {
-                suspendedActionMaps[actionMap.name] = actionMap.Clone();
+                foreach(InputAction action in actionMap.actions) {
+                    suspendedActionMaps[actionMap.name + "/" + action.name] = action.enabled;
+                }
             }
         } else {
             Debug.Log("Action map could not be suspended, actions already stored");
@@ -152,15 +156,12 @@ public class RoomControllerBrain : MonoBehaviour
 
     public void UnsuspendActionMaps() {
         if(suspendedActionMaps != null) {
-            // Actions are looked up by name across all maps, so a duplicate name in another map
-            // resolves to the first match.
-            foreach(InputActionMap aM in suspendedActionMaps.Values.ToList()) {
-                foreach(InputAction aA in aM.actions) {
-                    if(aA.enabled) {
-                        playerInput.actions.FindAction(aA.name, false).Enable();
-                    } else {
-                        playerInput.actions.FindAction(aA.name, false).Disable();
-                    }
+            // Each action is looked up by its map and name, so a name used in two maps restores both.
+            foreach(KeyValuePair<string, bool> aA in suspendedActionMaps.ToList()) {
+                if(aA.Value) {
+                    playerInput.actions.FindAction(aA.Key, false).Enable();
+                } else {
+                    playerInput.actions.FindAction(aA.Key, false).Disable();
                 }
             }
             suspendedActionMaps = null;

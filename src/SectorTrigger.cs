@@ -51,13 +51,11 @@ public class SectorTrigger : MonoBehaviour
                 }
             }
 
-        }
-
-        // Runs for any collider, not just the Player. Every child of playerObject needs a
-        // SpriteRenderer, or this throws.
-        foreach(Transform t in playerObject.transform) {
-            SpriteRenderer r = t.GetComponent<SpriteRenderer>();
-            r.sortingOrder = r.sortingOrder + playerOrderInLayerModifier;
+            // Every child of playerObject needs a SpriteRenderer, or this throws.
+            foreach(Transform t in playerObject.transform) {
+                SpriteRenderer r = t.GetComponent<SpriteRenderer>();
+                r.sortingOrder = r.sortingOrder + playerOrderInLayerModifier;
+            }
         }
     }
 
@@ -76,24 +74,25 @@ public class SectorTrigger : MonoBehaviour
                 }
             }
 
-        }
-
-        // Undoes the entry offset. Enter and exit counts must match, or the sorting order drifts.
-        foreach(Transform t in playerObject.transform) {
-            SpriteRenderer r = t.GetComponent<SpriteRenderer>();
-            r.sortingOrder = r.sortingOrder - playerOrderInLayerModifier;
+            // Undoes the entry offset.
+            foreach(Transform t in playerObject.transform) {
+                SpriteRenderer r = t.GetComponent<SpriteRenderer>();
+                r.sortingOrder = r.sortingOrder - playerOrderInLayerModifier;
+            }
         }
     }
 
     IEnumerator FadeTo(SpriteRenderer sprite, float aValue, float aTime) {
          float alpha = sprite.material.color.a;
   
-         // The alpha may stop just short of aValue, and the color is reset to white, replacing any
-         // tint.
+         // The color is reset to white, replacing any tint.
          for(float t = 0f; t < 1f ; t+= Time.deltaTime / aTime ) {
              Color color = new Color(1, 1, 1, Mathf.Lerp(alpha, aValue, t));
              sprite.material.color = color;
              yield return null;
          }
+
+         // The lerp stops short of t = 1, so the exact target is set after the loop.
+         sprite.material.color = new Color(1, 1, 1, aValue);
      }
 }

@@ -48,9 +48,10 @@ public class SwitchToNovelMode : Command
 
 		new ShowUI() { UINames = new StringListParameter { Value = new List<NullableString>() { "ControlPanelUI" } } }.ExecuteAsync().Forget();
 
-		// The handler is only added after the load call; it runs on the next sceneLoaded, so when
-		// SceneChange is false it waits until some later scene load.
+		// The handler runs on the next sceneLoaded, once the "Novel" scene is in; with no scene
+		// change it runs at once.
 		SceneManager.sceneLoaded += setNovelControls;
+		if (!SceneChange) setNovelControls(SceneManager.GetActiveScene(), LoadSceneMode.Single);
 			
 
 	}

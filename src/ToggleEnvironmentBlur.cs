@@ -46,8 +46,7 @@ public class ToggleEnvironmentBlur : Command
 	}
 
 	/// <summary>
-	/// Same lerp as the scenery fade: it stops one frame short of t = 1, so the weight may end just
-	/// below the target.
+	/// Same lerp as the scenery fade; the target weight is set once the loop ends.
 	/// </summary>
 	IEnumerator FadeTo(PostProcessVolume PPV, float weightTarget, float aTime)
 	{
@@ -58,6 +57,7 @@ public class ToggleEnvironmentBlur : Command
 			PPV.weight = Mathf.Lerp(weight, weightTarget, t);
 			yield return null;
 		}
+		PPV.weight = weightTarget;
 
 	}
 

@@ -44,6 +44,7 @@ namespace Naninovel
 
         public void DestroyService()
         {
+            Engine.OnInitializationFinished -= restoreControls;
         }
 
         public void SaveServiceState(GameStateMap stateMap)   // Called automatically while game saves: sets and stores objects in state

@@ -25,12 +25,8 @@ namespace UnityEngine.InputSystem
         public InputActionMap Clone()
         {
             var clone = new InputActionMap { name = name };
-            foreach (var action in actions)
-            {
-                var copy = new InputAction { name = action.name };
-                if (action.enabled) copy.Enable();
-                clone.actions.Add(copy);
-            }
+            // As in Unity, the clone's actions start disabled.
+            foreach (var action in actions) clone.actions.Add(new InputAction { name = action.name });
             return clone;
         }
     }

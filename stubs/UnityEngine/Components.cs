@@ -195,7 +195,7 @@ namespace UnityEngine
         }
     }
 
-    public class SerializeField : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
     public class ExecuteInEditMode : Attribute { }
     public abstract class PropertyAttribute : Attribute { }
 
@@ -253,6 +253,8 @@ namespace UnityEngine.SceneManagement
         static readonly List<(string, AsyncOperation)> pending = new List<(string, AsyncOperation)>();
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
+        static string active;
+        public static Scene GetActiveScene() => new Scene { name = active };
 
         // Takes effect at the end of the frame.
         public static void LoadScene(string sceneName) => LoadSceneAsync(sceneName);
@@ -282,6 +284,7 @@ namespace UnityEngine.SceneManagement
                     finally { World.building = false; }
                     foreach (var root in World.roots.Except(kept).ToList())
                         if (root.activeInHierarchy) World.Activate(root);
+                    active = name;
                     sceneLoaded?.Invoke(new Scene { name = name }, LoadSceneMode.Single);
                 }
                 operation.Complete();
@@ -293,6 +296,7 @@ namespace UnityEngine.SceneManagement
             builders.Clear();
             pending.Clear();
             sceneLoaded = null;
+            active = null;
         }
     }
 }

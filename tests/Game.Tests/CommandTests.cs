@@ -64,6 +64,8 @@ public class CommandTests : GameTest
         });
         Play("@cinema activate:A,B deactivate:C");
         Assert.Equal(new[] { 0, 7, 7, 0 }, room.roomCameras.ConvertAll(c => c.m_Priority));
+        Play("@cinema activate:C");
+        Assert.Equal(new[] { 0, 7, 7, 7 }, room.roomCameras.ConvertAll(c => c.m_Priority));
     }
 
     // Azure's portrait with one iris, and Henna's portrait with the anchors Eyes (above) and Hands (below).
@@ -112,6 +114,13 @@ public class CommandTests : GameTest
         Play("@gaze subject:Azure target:Henna");
         Host.Frame();
         Assert.InRange(iris.localPosition.y, 0.001f, 0.2f);
+
+        // Flipped and placed right of Henna, Azure still looks toward her.
+        var azure = GameObject.Find("Azure").GetComponent<TransitionalSpriteRenderer>();
+        azure.FlipX = true;
+        azure.transform.position = new Vector3(30, 0);
+        Host.Frame();
+        Assert.InRange(iris.localPosition.x, 0.001f, 0.3f);
     }
 
     [Fact]
@@ -237,15 +246,16 @@ public class CommandTests : GameTest
     }
 
     [Fact]
-    public void NovelWithoutASceneChangeWaitsForTheNextLoad()
+    public void NovelWithoutASceneChangeSetsNovelControlsInTheCurrentScene()
     {
         Adventure();
         Write("Chapter.nani", "Chapter two begins");
         Play("@controls scheme:adventure\n@novel scriptName:Chapter sceneChange:false");
-        Host.Frame(3);
-        Assert.True(EnvironmentCamera.enabled);
-        Assert.True(On("adventurePlayer/Move"));
-        Assert.DoesNotContain("Chapter two begins", log.ToString());
+        Host.Frame();
+        Assert.NotNull(GameObject.Find("Rooms"));
+        Assert.False(EnvironmentCamera.enabled);
+        Assert.True(On("Naninovel/Pause") && !On("adventurePlayer/Move"));
+        Assert.Contains("Chapter two begins", log.ToString());
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using Cinemachine;
 using Naninovel;
 using NaninovelInventory;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 using FadeGroup = NestedFadeGroup.NestedFadeGroup;
 
@@ -195,6 +196,15 @@ public class RoomTests : GameTest
         brain.UnsuspendActionMaps();
         Assert.False(controls.FindAction("UI/Submit").enabled);
         Assert.True(controls.FindAction("adventurePlayer/Move").enabled);
+
+        // The same action name in two maps: each is restored to its own state.
+        var twice = InputActionAsset.FromJson("{\"maps\":[{\"name\":\"A\",\"actions\":[{\"name\":\"Submit\"}]},{\"name\":\"B\",\"actions\":[{\"name\":\"Submit\"}]}]}");
+        brain.GetComponent<PlayerInput>().actions = twice;
+        twice.FindAction("B/Submit").Enable();
+        brain.SuspendActionMaps();
+        twice.FindActionMap("B").Disable();
+        brain.UnsuspendActionMaps();
+        Assert.True(twice.FindAction("B/Submit").enabled && !twice.FindAction("A/Submit").enabled);
     }
 
     [Fact]

@@ -121,7 +121,7 @@ public class SceneBehaviourTests : GameTest
     }
 
     [Fact]
-    public void SectorTriggerOnlyShiftsSortingForOtherColliders()
+    public void SectorTriggerIgnoresOtherColliders()
     {
         GameObject crate = null, home = null;
         SpriteRenderer body = null;
@@ -141,9 +141,6 @@ public class SceneBehaviourTests : GameTest
         crate.transform.position = Vector3.zero;
         Host.Frame();
         Assert.True(home.activeSelf);
-        Assert.Equal(3, body.sortingOrder);
-        crate.transform.position = new Vector3(5, 0);
-        Host.Frame();
         Assert.Equal(0, body.sortingOrder);
     }
 

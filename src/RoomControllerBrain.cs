@@ -157,7 +157,7 @@ public class RoomControllerBrain : MonoBehaviour
     public void UnsuspendActionMaps() {
         if(suspendedActionMaps != null) {
             // Each action is looked up by its map and name, so a name used in two maps restores both.
-            foreach(KeyValuePair<string, bool> aA in suspendedActionMaps.ToList()) {
+            foreach(KeyValuePair<string, bool> aA in suspendedActionMaps) {
                 if(aA.Value) {
                     playerInput.actions.FindAction(aA.Key, false).Enable();
                 } else {

@@ -21,14 +21,6 @@ namespace UnityEngine.InputSystem
         public List<InputAction> actions { get; } = new List<InputAction>();
         public void Enable() => actions.ForEach(a => a.Enable());
         public void Disable() => actions.ForEach(a => a.Disable());
-
-        public InputActionMap Clone()
-        {
-            var clone = new InputActionMap { name = name };
-            // As in Unity, the clone's actions start disabled.
-            foreach (var action in actions) clone.actions.Add(new InputAction { name = action.name });
-            return clone;
-        }
     }
 
     public class InputActionAsset

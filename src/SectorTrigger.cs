@@ -25,9 +25,9 @@ public class SectorTrigger : MonoBehaviour
     /// <summary>
     /// Each entry fades sprite to alphaTarget on entry and back to 1 on exit, over fadeTime.
     /// </summary>
-    public List<bingbong> elementsToHide;
+    public List<ElementToHide> elementsToHide;
     [System.Serializable]
-    public class bingbong {
+    public class ElementToHide {
         public SpriteRenderer sprite;
         public NestedFadeGroup.NestedFadeGroup spriteGroup;
         public float fadeTime;

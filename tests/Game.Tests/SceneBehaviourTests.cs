@@ -102,7 +102,7 @@ public class SceneBehaviourTests : GameTest
             sector.targetSector = inside;
             sector.playerObject = player;
             sector.playerOrderInLayerModifier = 5;
-            sector.elementsToHide = new List<SectorTrigger.bingbong> { new SectorTrigger.bingbong { sprite = wall, fadeTime = 0.1f, alphaTarget = 0.2f } };
+            sector.elementsToHide = new List<SectorTrigger.ElementToHide> { new SectorTrigger.ElementToHide { sprite = wall, fadeTime = 0.1f, alphaTarget = 0.2f } };
         });
 
         player.transform.position = Vector3.zero;

@@ -141,8 +141,7 @@ public class RoomControllerBrain : MonoBehaviour
     //Action Map Suspension Methods
     public void SuspendActionMaps() {
         if(suspendedActionMaps == null) {
-            // A clone's actions start disabled, so each action's enabled state is kept by its
-            // "map/action" path instead.
+            // Each action's enabled state is kept under its "map/action" path.
             suspendedActionMaps = new Dictionary<string, bool>();
             foreach(InputActionMap actionMap in playerInput.actions.actionMaps) {
                 foreach(InputAction action in actionMap.actions) {
@@ -157,11 +156,11 @@ public class RoomControllerBrain : MonoBehaviour
     public void UnsuspendActionMaps() {
         if(suspendedActionMaps != null) {
             // Each action is looked up by its map and name, so a name used in two maps restores both.
-            foreach(KeyValuePair<string, bool> aA in suspendedActionMaps) {
-                if(aA.Value) {
-                    playerInput.actions.FindAction(aA.Key, false).Enable();
+            foreach(KeyValuePair<string, bool> actionState in suspendedActionMaps) {
+                if(actionState.Value) {
+                    playerInput.actions.FindAction(actionState.Key, false).Enable();
                 } else {
-                    playerInput.actions.FindAction(aA.Key, false).Disable();
+                    playerInput.actions.FindAction(actionState.Key, false).Disable();
                 }
             }
             suspendedActionMaps = null;

@@ -41,7 +41,7 @@ public class SwitchToAdventureMode : Command
 		List<string> uiSet = new List<string> { "SmartphoneUI" };
 
 		if (Assigned(Interface)) uiSet.Add(Interface);
-		new ShowUI() { UINames = (StringListParameter)uiSet }.ExecuteAsync().Forget();
+		new ShowUI() { UINames = uiSet }.ExecuteAsync().Forget();
 
 	}
 

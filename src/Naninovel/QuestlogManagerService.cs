@@ -69,7 +69,7 @@ namespace Naninovel
                         // The owning quest's key comes before the first "|" of the value, so a
                         // QUEST record with that key must be read earlier in the same pass or the
                         // lookup below throws.
-                        var questID = value.GetBefore("|", System.StringComparison.Ordinal).Trim();
+                        var questID = value.GetBefore(separatorLiteral, System.StringComparison.Ordinal).Trim();
 
                         quests[questID].questStages[stageNumber] = new Quest.QuestStage()
                         {

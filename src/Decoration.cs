@@ -87,7 +87,6 @@ public class Decoration : MonoBehaviour
     public void refreshDisplayedOption() {
 
         //  Turn Off Display
-        int childCount = this.gameObject.transform.childCount;
         foreach(Transform child in this.gameObject.transform)
         {
 

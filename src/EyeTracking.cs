@@ -56,14 +56,11 @@ public class EyeTracking : MonoBehaviour
             //Gaze Targeting
             if (brain.gazeTargetPosition != null)
             {
-                Vector3 subjectPositionOriginal = new Vector3(0f, 0f, 0f);
-                Vector3 targetPositionOriginal = new Vector3(0f, 0f, 0f);
-
                 //  DEFAULT SUBJECT POSITION SHIFTS DEPENDING ON ACTOR POSITION
-                subjectPositionOriginal = brain.defaultSubjectPosition - brain.transitionalSpritePivotOffset + brain.transitionalSprite.transform.position;
+                Vector3 subjectPositionOriginal = brain.defaultSubjectPosition - brain.transitionalSpritePivotOffset + brain.transitionalSprite.transform.position;
 
 
-                targetPositionOriginal = brain.gazeTargetPosition.position + brain.gazeTargetTransitionalSprite.transform.position - brain.transitionalSpritePivotOffset;
+                Vector3 targetPositionOriginal = brain.gazeTargetPosition.position + brain.gazeTargetTransitionalSprite.transform.position - brain.transitionalSpritePivotOffset;
 
                 //  FLIPPED SPRITE POSITION SHIFT
                 if (brain.transitionalSpriteRenderer.FlipX)
@@ -81,9 +78,7 @@ public class EyeTracking : MonoBehaviour
 
                 }
 
-                Vector3 offset = targetPositionOriginal - subjectPositionOriginal;
-
-                v3 = offset;
+                v3 = targetPositionOriginal - subjectPositionOriginal;
 
             } else
             {

@@ -82,8 +82,7 @@ public class PrinterControlPanelHider : MonoBehaviour
   
          // If aTime is zero or less, t never grows, and the loop would not end.
          for( float t = 0f; t < 1f ; t+= Time.deltaTime / aTime ) {
-             float newAlpha = Mathf.Lerp(alpha, aValue, t);
-             controlPanel.alpha = newAlpha;
+             controlPanel.alpha = Mathf.Lerp(alpha, aValue, t);
              yield return null;
          }
 

@@ -131,8 +131,7 @@ public class RoomControllerBrain : MonoBehaviour
     IEnumerator FadeToNestedFadeGroup(NestedFadeGroup.NestedFadeGroup fadeGroup, float aValue, float aTime) {
         float alpha = fadeGroup.AlphaSelf;
         for( float t = 0f; t < 1; t+= Time.deltaTime/aTime ) {
-            float newAlpha = Mathf.Lerp(alpha, aValue, t);
-            fadeGroup.AlphaSelf = newAlpha;
+            fadeGroup.AlphaSelf = Mathf.Lerp(alpha, aValue, t);
             yield return null;
             
         }

@@ -87,8 +87,7 @@ public class SectorTrigger : MonoBehaviour
   
          // The color is reset to white, replacing any tint.
          for(float t = 0f; t < 1f ; t+= Time.deltaTime / aTime ) {
-             Color color = new Color(1, 1, 1, Mathf.Lerp(alpha, aValue, t));
-             sprite.material.color = color;
+             sprite.material.color = new Color(1, 1, 1, Mathf.Lerp(alpha, aValue, t));
              yield return null;
          }
 

@@ -57,8 +57,7 @@ public class SmartphoneStateController : MonoBehaviour
         var t = 0f;
         while (t < 1.0f) 
         { 
-            var pos = new Vector2(Mathf.Lerp(currentPosition, retractedPosition, t), yPosition);
-            rectTransform.anchoredPosition = pos; 
+            rectTransform.anchoredPosition = new Vector2(Mathf.Lerp(currentPosition, retractedPosition, t), yPosition);
             yield return null;
             // t grows after the yield, so the first frame shows the start position. With
             // transitionTime 1 and 0.3 s frames, t goes 0, 0.3, 0.6, 0.9, then 1.2 ends the loop.
@@ -66,8 +65,7 @@ public class SmartphoneStateController : MonoBehaviour
         } 
         
         // t overshoots 1, so snap to the exact end before the state becomes 0.
-        var endPos = new Vector2(retractedPosition, yPosition);
-        rectTransform.anchoredPosition = endPos;
+        rectTransform.anchoredPosition = new Vector2(retractedPosition, yPosition);
         _state = 0;
     } 
     
@@ -79,14 +77,12 @@ public class SmartphoneStateController : MonoBehaviour
         var t = 0f;
         while (t < 1.0f) 
         { 
-            var pos = new Vector2(Mathf.Lerp(currentPosition, extendedPosition, t), yPosition);
-            rectTransform.anchoredPosition = pos; 
+            rectTransform.anchoredPosition = new Vector2(Mathf.Lerp(currentPosition, extendedPosition, t), yPosition);
             yield return null;
             t += Time.deltaTime / transitionTime;               
         } 
         
-        var endPos = new Vector2(extendedPosition, yPosition);
-        rectTransform.anchoredPosition = endPos;
+        rectTransform.anchoredPosition = new Vector2(extendedPosition, yPosition);
         _state = 2;
     } 
 
@@ -97,12 +93,10 @@ public class SmartphoneStateController : MonoBehaviour
         while(t < 1)
         {
             // Colour is forced to white. Only alpha is kept from the Image.
-            var newColor = new Color(1, 1, 1, Mathf.Lerp(alpha, aValue, t));
-            picture.color = newColor;
+            picture.color = new Color(1, 1, 1, Mathf.Lerp(alpha, aValue, t));
             yield return null;
             t += Time.deltaTime / aTime;  
         }
-        var endColor = new Color(1, 1, 1, aValue);
-        picture.color = endColor;
+        picture.color = new Color(1, 1, 1, aValue);
     }
 }

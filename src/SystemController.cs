@@ -30,22 +30,19 @@ public class SystemController : MonoBehaviour
 
     public void NaninovelAdventureMode(bool reset)
     {
-        var modeCommand = new SwitchToAdventureMode() { ResetState = reset };
         // Not awaited, so the caller returns before the mode switch finishes.
-        modeCommand.ExecuteAsync().Forget();
+        new SwitchToAdventureMode() { ResetState = reset }.ExecuteAsync().Forget();
     }
 
     public void NaninovelShowUI(string Interface)
     {
         // The single interface name is wrapped in a list because the command takes a list of
         // names.
-        var showUI = new ShowUI() { UINames = new List<string> { Interface } };
-        showUI.ExecuteAsync().Forget();
+        new ShowUI() { UINames = new List<string> { Interface } }.ExecuteAsync().Forget();
     }
 
     public void NaninovelHideUI(string Interface)
     {
-        var hideUI = new HideUI() { UINames = new List<string> { Interface } };
-        hideUI.ExecuteAsync().Forget();
+        new HideUI() { UINames = new List<string> { Interface } }.ExecuteAsync().Forget();
     }
 }

@@ -50,8 +50,8 @@ public class SwitchToNovelMode : Command
 
 		// The handler runs on the next sceneLoaded, once the "Novel" scene is in; with no scene
 		// change it runs at once.
-		SceneManager.sceneLoaded += setNovelControls;
-		if (!SceneChange) setNovelControls(SceneManager.GetActiveScene(), LoadSceneMode.Single);
+		if (SceneChange) SceneManager.sceneLoaded += setNovelControls;
+		else setNovelControls(SceneManager.GetActiveScene(), LoadSceneMode.Single);
 			
 
 	}

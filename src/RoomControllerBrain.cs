@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Naninovel.UI;
 using Naninovel;
-using System.Linq;
 
 public class RoomControllerBrain : MonoBehaviour
 {
